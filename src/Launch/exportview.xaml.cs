@@ -9,7 +9,6 @@ using System.Windows.Input;
 
 using Pririren.Diagnostics;
 using Pririren.Client;
-using Pririren.Client.Commands;
 using Pririren.Catapult.ViewModels;
 using Pririren.Catapult.Configuration;
 using Pririren.Catapult.Encryption;

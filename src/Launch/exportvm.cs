@@ -7,7 +7,6 @@ using Pririren.Catapult.Actions;
 using Pririren.Catapult.Configuration;
 using Pririren.Catapult.Encryption;
 using Pririren.Client;
-using Pririren.Catapult.Data;
 using Pririren.Catapult.Actions.Applying;
 using Pririren.Diagnostics;
 using System;

@@ -8,8 +8,6 @@ using System.Runtime.ExceptionServices;
 using System.Reflection;
 
 using Pririren.Client;
-using Pririren.Client.Commands;
-using Pririren.Configuration;
 using Pririren.Catapult;
 using Pririren.Catapult.ViewModels;
 using Pririren.Catapult.Configuration;

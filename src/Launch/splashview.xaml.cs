@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using Pririren.Client;
-using Pririren.Client.Commands;
 using Pririren.Diagnostics;
 using Pririren.Catapult.ViewModels;
 using Pririren.Catapult.Encryption;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Pririren.Client;
-using Pririren.Client.Commands;
 using Pririren.Catapult.ViewModels;
 using Pririren.Catapult.Encryption;
 
