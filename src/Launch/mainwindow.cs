@@ -37,6 +37,7 @@ namespace Pririren.Catapult
 			var catapultVM = LayoutRoot.VM<CatapultVM>();
 
 			var vm = new ViewVM(catapultVM.Configuration.ViewerConfiguration);
+			vm.ViewCompleted += ShutdownApplication;
 			catapultVM.ActiveViewModel = vm;
 
 			Actions.Applying.ProgressDialog dialog = null;

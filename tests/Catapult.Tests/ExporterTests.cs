@@ -19,7 +19,7 @@ namespace Pririren.Catapult.Tests
         // The media: DICOMDIR and a DICOM tree, which may be encrypted, and one plain file at the root.
         private static readonly string[] DicomFiles = { "DICOMDIR", "DICOM/IM0001", "DICOM/ST0001/IM0002", "DICOM/ST0001/IM0003" };
 
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "CatapultTests", Guid.NewGuid().ToString());
+        private readonly string _root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "CatapultTests", Guid.NewGuid().ToString())).FullName;
         private string Media => Path.Combine(_root, "media");
         private string Target => Path.Combine(_root, "target");
 
@@ -103,6 +103,10 @@ namespace Pririren.Catapult.Tests
             Assert.False(Exporter.IsEncrypted(Path.Combine(Media, "README.TXT")));
             Assert.Throws<InvalidOperationException>(() => Exporter.IsEncrypted(Path.Combine(Media, "missing")));
         }
+
+        [Fact]
+        public void CanExportToPathRefusesAReserveLargerThanTheFreeSpace()
+            => Assert.False(Exporter.CanExportToPath(Path.GetTempPath(), long.MaxValue / 2));
 
         // As ExportVM and ViewVM make it.
         private static ProgressMonitor newMonitor()

@@ -25,6 +25,9 @@ namespace Pririren.Catapult.Encryption
         }
         #endregion constructor
 
+        private void PasswordTextBox_PasswordChanged(object sender, RoutedEventArgs args)
+            => Password = PasswordTextBox.Password;
+
         #region properties
         public string Password
         {
