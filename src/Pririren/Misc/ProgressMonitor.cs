@@ -17,7 +17,7 @@ namespace Pririren.Misc
 		/// <summary>
 		/// Gets the progress from 0 to 100, the current fractured step counted by its own progress.
 		/// </summary>
-		public double Progress => _totalSteps == 0 ? 0 : Math.Min(100, (100 * _completedSteps + (_step?.Progress ?? 0)) / _totalSteps);
+		public double Progress => (100.0 * _completedSteps + (_step?.Progress ?? 0)) / _totalSteps;
 
 		/// <summary>
 		/// Initializes a new instance.
