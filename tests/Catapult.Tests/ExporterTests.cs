@@ -45,6 +45,8 @@ namespace Pririren.Catapult.Tests
             if (copyDicomOnly)
             {
                 Assert.Equal(100, progress);
+                monitor.Increment();
+                Assert.Equal(100, monitor.Progress);
             }
         }
 

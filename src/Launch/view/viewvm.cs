@@ -111,7 +111,14 @@ namespace Pririren.Catapult.ViewModels
             {
                 if ((Configuration.CacheCDRomDataLocally && cdDrive) || (Configuration.DecryptDicomToTempStorage && encrypted))
                 {
-                    Directory.Delete(sourcePath, true);
+                    try
+                    {
+                        Directory.Delete(sourcePath, true);
+                    }
+                    catch (Exception ex)
+                    {
+                        TraceManager.Exception(Trace, ex, "Exception occurred while trying to delete the temporary DICOM files");
+                    }
                 }
                 ViewCompleted?.Invoke(this, new EventArgs());
             };

@@ -35,6 +35,7 @@ namespace Pririren.Misc
 
 		public void Increment()
 		{
+			_step = null;
 			_completedSteps++;
 			onProgressUpdate();
 		}
