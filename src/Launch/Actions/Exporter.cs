@@ -193,7 +193,7 @@ namespace Pririren.Catapult.Actions
                 }
                 else
                 {
-                    await inputStream.CopyToAsync2(outputStream, 16 * 1024, token);
+                    await inputStream.CopyToAsync(outputStream, 16 * 1024, token);
                 }
             }
 

@@ -8,14 +8,11 @@ using Org.BouncyCastle.Crypto;
 namespace Pririren.IO
 {
 	/// <summary>
-	/// Copies and decrypts streams. An encrypted stream is a CMS EnvelopedData whose content key
+	/// Decrypts streams. An encrypted stream is a CMS EnvelopedData whose content key
 	/// is wrapped for a password recipient (RFC 3211), as DICOM secure media use.
 	/// </summary>
 	public static class StreamExtensions
 	{
-		public static Task CopyToAsync2(this Stream input, Stream output, int bufferSize, CancellationToken token)
-			=> input.CopyToAsync(output, bufferSize, token);
-
 		/// <summary>
 		/// Gets whether the password opens the encrypted stream.
 		/// </summary>
