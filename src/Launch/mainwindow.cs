@@ -27,8 +27,8 @@ namespace Pririren.Catapult
 
 		private void Splash_Executed(object sender, ExecutedRoutedEventArgs args)
 		{
-			var shiftVM = LayoutRoot.VM<CatapultVM>();
-			shiftVM.ActiveViewModel = new SplashVM();
+			var catapultVM = LayoutRoot.VM<CatapultVM>();
+			catapultVM.ActiveViewModel = new SplashVM();
 		}
 
 		private async void View_Executed(object sender, ExecutedRoutedEventArgs args)
