@@ -21,7 +21,7 @@ namespace Pririren.Catapult.Views
 		public static readonly RoutedCommand Export = new RoutedCommand();
 
 		/// <summary>
-		/// Raised when the View has been completed.
+		/// Raised when the Export has been completed.
 		/// </summary>
 		public event EventHandler<EventArgs> ExportCompleted;
 
