@@ -187,7 +187,7 @@ namespace Pririren.Catapult.Actions
             using (Stream outputStream = new FileStream(targetFile, FileMode.Create))
             {
                 // encrypted DICOM files are decrypted while copying, all other files are copied as they are
-                if ((encrypted && (sourceFile.Contains("DICOM") || sourceFile.Contains(@"DICOMDIR"))))
+                if (encrypted && (sourceFile.Contains("DICOM") || sourceFile.Contains("DICOMDIR")))
                 {
                     await inputStream.DecryptToAsync(outputStream, 16 * 1024, password, token);
                 }
